@@ -97,8 +97,8 @@ namespace FLVBlaster
                         MessageBox.Show("FLV Blaster cannot be started.");
                         return;
                     }
-                    // Polls every 100 ms for up to 5000 ms. If the window never appears, nhWnd
-                    // stays zero and the message below is still sent to it.
+                    // Polls every 100 ms for up to 5000 ms. If the window never appears, the user
+                    // is told, as when the start fails.
                     int nTimeout = 5000;
                     while (nTimeout > 0)
                     {
@@ -112,6 +112,11 @@ namespace FLVBlaster
                         }
                         nTimeout -= 100; // in ms
                         System.Threading.Thread.Sleep(100);
+                    }
+                    if (nhWnd.Equals(IntPtr.Zero))
+                    {
+                        MessageBox.Show("FLV Blaster cannot be started.");
+                        return;
                     }
                 }
             }
@@ -150,7 +155,7 @@ Marshal.FreeCoTaskMem(pCopyDataInfo);
 
         /// <summary>
         /// Reads the downloader path from Config.bin under the roaming AppData "FLV Blaster"
-        /// folder. Returns false only when the folder or the file is missing.
+        /// folder. Returns false when the folder, the file or the path in it is missing.
         /// </summary>
         bool LoadConfigurations()
         {
@@ -169,11 +174,14 @@ Marshal.FreeCoTaskMem(pCopyDataInfo);
                 {
                     string sContent = System.IO.File.ReadAllText(sConfigPath);
                     string s2 = "ApplicationFullPath=";
-                    // The path is the text between "ApplicationFullPath=" and the next ";". If the
-                    // key is missing, the search starts at the key's length. If no ";" follows,
-                    // Substring throws.
+                    // The path is the text between "ApplicationFullPath=" and the next ";". Without
+                    // the key or the ";" there is no path.
+                    if (sContent.IndexOf(s2) < 0)
+                        return false;
                     int nStartPos = sContent.IndexOf(s2) + s2.Length;
                     int nEndPos = sContent.IndexOf(";", nStartPos);
+                    if (nEndPos < 0)
+                        return false;
                     m_sFLVBlasterPath = sContent.Substring(nStartPos, nEndPos - nStartPos);
                 }
                 return true;
