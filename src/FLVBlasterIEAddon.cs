@@ -173,12 +173,12 @@ Marshal.FreeCoTaskMem(pCopyDataInfo);
                 else
                 {
                     string sContent = System.IO.File.ReadAllText(sConfigPath);
-                    string s2 = "ApplicationFullPath=";
+                    string sPathKey = "ApplicationFullPath=";
                     // The path is the text between "ApplicationFullPath=" and the next ";". Without
                     // the key or the ";" there is no path.
-                    if (sContent.IndexOf(s2) < 0)
+                    if (sContent.IndexOf(sPathKey) < 0)
                         return false;
-                    int nStartPos = sContent.IndexOf(s2) + s2.Length;
+                    int nStartPos = sContent.IndexOf(sPathKey) + sPathKey.Length;
                     int nEndPos = sContent.IndexOf(";", nStartPos);
                     if (nEndPos < 0)
                         return false;
