@@ -146,8 +146,7 @@ FLVBlasterIEAddon.AttachThreadInput(idChild, idParent, 0);
 
 // SendMessage blocks until the receiver handles the message, so both buffers stay valid until the
 // frees below.
-IntPtr hResult = SendMessage(nhWnd, FLVBlasterIEAddon.WM_COPYDATA, hOldWindow, pCopyDataInfo);
-int nResult = hResult.ToInt32();
+SendMessage(nhWnd, FLVBlasterIEAddon.WM_COPYDATA, hOldWindow, pCopyDataInfo);
 
 Marshal.FreeCoTaskMem(oCopyDataInfo.lpData);
 Marshal.FreeCoTaskMem(pCopyDataInfo);
