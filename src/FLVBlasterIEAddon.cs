@@ -136,13 +136,13 @@ IntPtr pCopyDataInfo = Marshal.AllocCoTaskMem(nStructureSize);
 Marshal.StructureToPtr(oCopyDataInfo, pCopyDataInfo, true);
 IntPtr hOldWindow = FLVBlasterIEAddon.GetForegroundWindow();
 
-IntPtr idChild = FLVBlasterIEAddon.GetWindowThreadProcessId(hOldWindow, IntPtr.Zero);
-IntPtr idParent = FLVBlasterIEAddon.GetWindowThreadProcessId(nhWnd, IntPtr.Zero);
+IntPtr idForegroundThread = FLVBlasterIEAddon.GetWindowThreadProcessId(hOldWindow, IntPtr.Zero);
+IntPtr idBlasterThread = FLVBlasterIEAddon.GetWindowThreadProcessId(nhWnd, IntPtr.Zero);
 // Joining the foreground thread's input to the target's lets SetForegroundWindow bring the
 // downloader forward. The input is detached again right after.
-FLVBlasterIEAddon.AttachThreadInput(idChild, idParent, 1);
+FLVBlasterIEAddon.AttachThreadInput(idForegroundThread, idBlasterThread, 1);
 FLVBlasterIEAddon.SetForegroundWindow(nhWnd);
-FLVBlasterIEAddon.AttachThreadInput(idChild, idParent, 0);
+FLVBlasterIEAddon.AttachThreadInput(idForegroundThread, idBlasterThread, 0);
 
 // SendMessage blocks until the receiver handles the message, so both buffers stay valid until the
 // frees below.
